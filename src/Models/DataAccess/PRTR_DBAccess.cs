@@ -1,4 +1,3 @@
-using RalviNix.Models.Entities;
 using System;
 using System.Data.SqlClient;
 using System.Data;
