@@ -4,10 +4,10 @@
 # a file's database is its name up to the first dot (Env.sql and Env.data.sql go into Env).
 set -euo pipefail
 root=$(cd "$(dirname "$0")/.." && pwd)
-run=/tmp/ralvinix
+run=${RALVINIX_RUN:-/tmp/ralvinix}
 pg=$run/pg
 mkdir -p $run
-pkill -f stubs/SqlServer/bin/SqlServer.dll || true
+[ -f $run/sqlserver.pid ] && kill $(cat $run/sqlserver.pid) 2>/dev/null || true
 [ -f $pg/postmaster.pid ] && runuser -u postgres -- pg_ctl -D $pg -m immediate stop >/dev/null || true
 rm -rf $pg && mkdir -p $pg && chown postgres $pg
 runuser -u postgres -- initdb -D $pg -A trust -U postgres -E UTF8 --locale C.UTF-8 >$run/initdb.log
@@ -18,6 +18,7 @@ for f in "$root"/src/App_Data/*.sql "$@"; do
   [ -f "$f" ] && dotnet $stand -d "$(basename "$f" | cut -d. -f1)" -i "$f"
 done
 nohup dotnet $stand >$run/sqlserver.log 2>&1 &
+echo $! >$run/sqlserver.pid
 for i in $(seq 50); do (echo >/dev/tcp/127.0.0.1/${SQLSERVER_PORT:-1433}) 2>/dev/null && exit 0; sleep 0.2; done
 echo "SQL Server stand-in did not start; see $run/sqlserver.log" >&2
 exit 1
