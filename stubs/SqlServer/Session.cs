@@ -44,7 +44,11 @@ namespace SqlServer
                     Send(o.ToArray());
                 }
             }
-            catch (IOException) { }
+            catch (Exception e)
+            {
+                if (!(e is IOException))
+                    Console.Error.WriteLine(e);
+            }
             finally
             {
                 pg?.Dispose();
