@@ -251,14 +251,13 @@ namespace RalviNix.Models.DataAccess
                     dyParams.AddDynamicParams(new { COUNTYID = countyId.Split(charSeparators, StringSplitOptions.RemoveEmptyEntries) });
                 }
 
-                // The distance filter is applied only when dX is positive. With dX of 0 or less,
-                // the X and Y parameters are never added, yet the Distance column in the select
-                // still references them.
+                // X and Y are always added, since the Distance column uses them; the distance
+                // filter is applied only when dX is positive.
+                dyParams.Add("X", dX);
+                dyParams.Add("Y", dY);
                 if (dX > 0)
                 {
                     sql += " AND geography::Point(@Y, @X, 4326).STDistance(GEOM_WGS84) <= @DISTANCE ";
-                    dyParams.Add("X", dX);
-                    dyParams.Add("Y", dY);
                     dyParams.Add("DISTANCE", distance);
                 }
 
