@@ -1,0 +1,11 @@
+INSERT INTO dbo.AQX_P_01_Pic (AQX_P_01_Loc_Id, PhotoFilePath, LocationName, UpdateTime) VALUES (N'EF1', N'pic/ef1.jpg', N'測站甲', '2024-05-01 08:30:15');
+INSERT INTO dbo.EEDU_S_01 (Org_Name, Address, Applicant, Applicant_Addr, UuiForm_No, License_No, Longitude, Latitude, Cert_Date, Valid_Date) VALUES (N'環教園區', N'台北市', N'王一', N'新北市', N'U-1', N'EF-L1', 121.5, 25.04, '2020-01-02', '2025-01-01');
+INSERT INTO dbo.WQX_P_01_SiteInfo VALUES (9101, N'河站', N'River Site', N'台中市', N'北區', N'大甲溪', N'大甲溪', 120.6, 24.1, 210000, 2660000);
+INSERT INTO dbo.WQX_P_01 (WQX_P_01_SiteId, ItemName, ItemEngName, ItemEngAbbreviation, ItemValue, ItemUnit, Note, SampleDate) VALUES (9101, N'溶氧量', N'Dissolved Oxygen', N'DO', N'7.2', N'mg/L', N'EF', '2024-04-03');
+INSERT INTO dbo.WQX_P_02_SiteInfo VALUES (9201, N'井站', N'Well Site', N'濁水溪', N'雲林縣', N'斗六市', 120.5, 23.7, 200000, 2620000);
+INSERT INTO dbo.WQX_P_02 (WQX_P_02_SiteId, ItemName, ItemEngName, ItemEngAbbreviation, ItemValue, ItemUnit, Note, SampleDate) VALUES (9201, N'氨氮', N'Ammonia', N'NH3-N', N'0.3', N'mg/L', N'EF', '2024-04-04');
+INSERT INTO dbo.CWA_O_A0003_001_SiteInfo VALUES (N'EF466', N'氣象站', N'Met Station', N'基隆市', N'Keelung', N'仁愛區', N'Ren-ai', 121.7, 25.1);
+INSERT INTO dbo.CWA_O_A0003_001 (O_A003_001_SiteId, Weather, AirTemperature, UVIndex, [DateTime]) VALUES (N'EF466', N'晴', N'23.5', N'6', '2024-05-02 14:00:00');
+INSERT INTO dbo.CWA_O_A0003_001 (O_A003_001_SiteId, Weather, AirTemperature, UVIndex, [DateTime]) VALUES (NULL, N'EF雨', N'18', NULL, NULL);
+INSERT INTO dbo.AQX_P_432_SiteInfo VALUES ('e1f00000-0000-0000-0000-000000000001', 9301, N'空品站', N'Air Site', N'高雄市', N'Kaohsiung', 120.3, 22.6, 7);
+INSERT INTO dbo.AQX_P_432 VALUES ('e1f00000-0000-0000-0000-000000000002', 'e1f00000-0000-0000-0000-000000000001', N'55', N'PM2.5', N'普通', N'20', N'18', N'40', N'35', N'2', N'1', N'30', N'28', N'0.3', N'0.2', N'10', '2024-05-03 10:00:00');
