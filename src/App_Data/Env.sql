@@ -18,3 +18,41 @@ CREATE TABLE dbo.AQX_P_432 (AQX_P_432_Id uniqueidentifier NOT NULL PRIMARY KEY, 
 GO
 CREATE TABLE dbo.AQX_P_432_SiteInfo (AQX_P_432_SiteInfoId uniqueidentifier NOT NULL PRIMARY KEY, SiteId int NOT NULL, SiteName nvarchar(50), SiteEngName nvarchar(100), County nvarchar(50), CountyEng nvarchar(100), Longitude decimal(18,6) NOT NULL, Latitude decimal(18,6) NOT NULL, RegionCode int NOT NULL)
 GO
+CREATE TABLE dbo.IssueSumList (Id int, IssueGuid nvarchar(50), lang nvarchar(10), Title nvarchar(200), CoverId int, ModifiedDate datetime)
+GO
+CREATE TABLE dbo.IssuePhoto (Id int, file_path nvarchar(200))
+GO
+CREATE TABLE dbo.ClassifyList (Id int, ClassifyName nvarchar(100), ClassifyName_EN nvarchar(100), ClassifyType int)
+GO
+CREATE TABLE dbo.IssueClassify (IssueSumListId int, ClassifyListId int, ModifiedDate datetime)
+GO
+CREATE TABLE dbo.ManagementUnit (Id int, UnitName nvarchar(100), UnitName_EN nvarchar(100))
+GO
+CREATE TABLE dbo.Users (UserId int, UserName nvarchar(200), ManagementUnitId int)
+GO
+CREATE TABLE dbo.IssueManage (IssueSumListId int, UserId int)
+GO
+CREATE TABLE dbo.DashBoard (DashBoardId int, ClassifyListId int, CoverPhoto nvarchar(200), Url nvarchar(500), DashBoardTitle nvarchar(200), DashBoardTitle_EN nvarchar(200), Source nvarchar(200), Source_EN nvarchar(200))
+GO
+CREATE TABLE dbo.DataDownloadLinks (IssueSumListId int, Title nvarchar(200), Url nvarchar(500))
+GO
+CREATE TABLE dbo.RelatedLinks (IssueSumListId int, CoverId int, Title nvarchar(200), Url nvarchar(500))
+GO
+CREATE TABLE dbo.RelatedLawsLinks (IssueSumListId int, Title nvarchar(200), Url nvarchar(500))
+GO
+CREATE TABLE dbo.IssueInfoMain (Id int, IssueSumListId int, sort int, Title nvarchar(200))
+GO
+CREATE TABLE dbo.IssueInfoSub (InfoMainId int, Title nvarchar(200))
+GO
+CREATE TABLE dbo.TimeLineList (IssueSumListId int, EventDate datetime, Title nvarchar(200))
+GO
+CREATE TABLE dbo.ExploreList (Id int, ExploreTitle nvarchar(200), ExploreTitle_EN nvarchar(200), ExploreSource nvarchar(200), Source nvarchar(200), API nvarchar(500))
+GO
+CREATE TABLE dbo.IssueExplore (IssueSumListId int, ExploreId int, Show nvarchar(1))
+GO
+CREATE TABLE dbo.web_visits (vistis_date datetime, vistis_count int)
+GO
+CREATE TABLE dbo.Sys_Visit (Guid uniqueidentifier, ClientIP nvarchar(50), UpdateTime datetime, Pcount int)
+GO
+CREATE FUNCTION dbo.fn_decrypt(@value nvarchar(max)) RETURNS nvarchar(max) AS BEGIN RETURN @value END
+GO
