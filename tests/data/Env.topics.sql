@@ -1,0 +1,17 @@
+INSERT INTO dbo.IssueSumList (Id, IssueGuid, lang, Title, CoverId, ModifiedDate) VALUES (401, N'g-air', N'cht', N'空氣專題', 501, '2024-03-01'), (402, N'g-water', N'cht', N'水質專題', NULL, '2024-05-01'), (403, N'g-air', N'en', N'Air topic', 501, '2024-06-01');
+INSERT INTO dbo.IssuePhoto (Id, file_path) VALUES (501, N'/up/air.jpg');
+INSERT INTO dbo.ClassifyList (Id, ClassifyName, ClassifyName_EN, ClassifyType) VALUES (601, N'空氣類', N'Air', 1), (602, N'水體類', N'Water', 1), (603, N'視窗類', N'Window', 2), (604, N'看板類', N'Boards', 3);
+INSERT INTO dbo.IssueClassify (IssueSumListId, ClassifyListId, ModifiedDate) VALUES (401, 601, '2024-01-01'), (401, 602, '2024-02-01'), (403, 601, '2024-03-01');
+INSERT INTO dbo.ManagementUnit (Id, UnitName, UnitName_EN) VALUES (701, N'空保處', N'Air Dept'), (702, N'水保處', N'Water Dept');
+INSERT INTO dbo.Users (UserId, UserName, ManagementUnitId) VALUES (801, N'王明', 701), (802, N'李華', 701), (803, N'陳文', 702);
+INSERT INTO dbo.IssueManage (IssueSumListId, UserId) VALUES (401, 801), (401, 802), (401, 803), (402, 803);
+INSERT INTO dbo.DashBoard (DashBoardId, ClassifyListId, CoverPhoto, Url, DashBoardTitle, DashBoardTitle_EN, Source, Source_EN) VALUES (901, 604, N'/up/b.png', N'/b', N'空品看板', N'AQ board', N'環境部', N'MOENV');
+INSERT INTO dbo.DataDownloadLinks (IssueSumListId, Title, Url) VALUES (401, N'下載', N'/aq.csv');
+INSERT INTO dbo.RelatedLinks (IssueSumListId, CoverId, Title, Url) VALUES (401, 501, N'相關', N'/rel');
+INSERT INTO dbo.RelatedLawsLinks (IssueSumListId, Title, Url) VALUES (401, N'空污法', N'/law');
+INSERT INTO dbo.IssueInfoMain (Id, IssueSumListId, sort, Title) VALUES (1001, 401, 2, N'第二節'), (1002, 401, 1, N'第一節'), (1003, 402, 1, N'水質節');
+INSERT INTO dbo.IssueInfoSub (InfoMainId, Title) VALUES (1001, N'二之一'), (1002, N'一之一'), (1003, N'水之一');
+INSERT INTO dbo.TimeLineList (IssueSumListId, EventDate, Title) VALUES (401, '2024-01-15', N'公告');
+INSERT INTO dbo.ExploreList (Id, ExploreTitle, ExploreTitle_EN, ExploreSource, Source, API) VALUES (1101, N'測站', N'Stations', N'環境部', N'MOENV', N'/api/s'), (1102, N'隱藏', N'Hidden', N'環境部', N'MOENV', NULL), (1103, N'未連', N'Unlinked', N'環境部', N'MOENV', N'/api/x');
+INSERT INTO dbo.IssueExplore (IssueSumListId, ExploreId, Show) VALUES (401, 1101, N'Y'), (401, 1102, N'N');
+INSERT INTO dbo.Sys_Visit (Guid, ClientIP, UpdateTime, Pcount) VALUES (NEWID(), N'192.0.2.1', '2020-01-01', 1);
