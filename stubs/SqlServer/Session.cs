@@ -184,20 +184,20 @@ namespace SqlServer
                     var magnitude = (decimal)new BigInteger(d.AsSpan(p - len + 1, len - 1), isUnsigned: true) / (decimal)Math.Pow(10, scale);
                     return d[p - len] == 1 ? magnitude : -magnitude;
                 }
-                case 0xE7: case 0xA7: case 0xEF: case 0xAF:
+                case 0xE7:
                 {
                     int max = U16(d, ref p);
                     p += 5;
                     byte[] bytes = max == 0xFFFF ? Plp(d, ref p) : Chunk(d, ref p, U16(d, ref p), 0xFFFF);
-                    return bytes == null ? null : type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(bytes) : Encoding.Latin1.GetString(bytes);
+                    return bytes == null ? null : Encoding.Unicode.GetString(bytes);
                 }
-                case 0x63: case 0x23:
+                case 0x63:
                 {
                     p += 9;
                     int len = BitConverter.ToInt32(d, p);
                     p += 4;
                     byte[] bytes = Chunk(d, ref p, len, -1);
-                    return bytes == null ? null : type == 0x63 ? Encoding.Unicode.GetString(bytes) : Encoding.Latin1.GetString(bytes);
+                    return bytes == null ? null : Encoding.Unicode.GetString(bytes);
                 }
                 default:
                     throw new NotSupportedException($"parameter type 0x{type:X2}");
@@ -208,11 +208,9 @@ namespace SqlServer
         {
             switch (type)
             {
-                case 0x26: return len == 1 ? d[p] : len == 2 ? BitConverter.ToInt16(d, p) : len == 4 ? (object)BitConverter.ToInt32(d, p) : BitConverter.ToInt64(d, p);
-                case 0x6D: return len == 4 ? BitConverter.ToSingle(d, p) : BitConverter.ToDouble(d, p);
-                case 0x6F: return len == 4
-                    ? Epoch.AddDays(BitConverter.ToUInt16(d, p)).AddMinutes(BitConverter.ToUInt16(d, p + 2))
-                    : Epoch.AddDays(BitConverter.ToInt32(d, p)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(d, p + 4) * 10 / 3.0));
+                case 0x26: return len == 4 ? (object)BitConverter.ToInt32(d, p) : BitConverter.ToInt64(d, p);
+                case 0x6D: return BitConverter.ToDouble(d, p);
+                case 0x6F: return Epoch.AddDays(BitConverter.ToInt32(d, p)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(d, p + 4) * 10 / 3.0));
                 case 0x24: return new Guid(d.AsSpan(p, 16));
                 default: return d[p] != 0;
             }
@@ -285,7 +283,7 @@ namespace SqlServer
             {
                 var row = new object[n];
                 for (int i = 0; i < n; i++)
-                    row[i] = reader.IsDBNull(i) ? null : types[i] == typeof(decimal) || types[i] == typeof(DateTime) || types[i] == typeof(Guid) || types[i].IsPrimitive ? reader.GetValue(i) : reader.GetValue(i).ToString();
+                    row[i] = reader.IsDBNull(i) ? null : Native(types[i]) ? reader.GetValue(i) : reader.GetValue(i).ToString();
                 rows.Add(row);
             }
             var scales = new byte[n];
@@ -299,8 +297,8 @@ namespace SqlServer
             {
                 o.Bytes(0, 0, 0, 0, 1, 0);
                 Type t = types[i];
-                if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(byte))
-                    o.Bytes(0x26, (byte)(t == typeof(int) ? 4 : t == typeof(long) ? 8 : t == typeof(short) ? 2 : 1));
+                if (t == typeof(int) || t == typeof(long))
+                    o.Bytes(0x26, (byte)(t == typeof(int) ? 4 : 8));
                 else if (t == typeof(double) || t == typeof(float))
                     o.Bytes(0x6D, 8);
                 else if (t == typeof(decimal))
@@ -326,6 +324,9 @@ namespace SqlServer
             }
             return rows.Count;
         }
+
+        // The column types sent as themselves; any other is sent as nvarchar(max) text.
+        static bool Native(Type t) => new[] { typeof(int), typeof(long), typeof(double), typeof(float), typeof(decimal), typeof(DateTime), typeof(Guid), typeof(bool) }.Contains(t);
 
         sealed class Out
         {
@@ -365,7 +366,7 @@ namespace SqlServer
 
             public void Value(Type t, object v, byte scale)
             {
-                if (t == typeof(string) || !(t.IsPrimitive || t == typeof(decimal) || t == typeof(DateTime) || t == typeof(Guid)))
+                if (!Native(t))
                 {
                     if (v == null)
                     {
@@ -387,8 +388,6 @@ namespace SqlServer
                     case null: Bytes(0); break;
                     case int i: Bytes(4); Bytes(BitConverter.GetBytes(i)); break;
                     case long l: Bytes(8); Bytes(BitConverter.GetBytes(l)); break;
-                    case short s: Bytes(2); Bytes(BitConverter.GetBytes(s)); break;
-                    case byte b: Bytes(1, b); break;
                     case double f: Bytes(8); Bytes(BitConverter.GetBytes(f)); break;
                     case float f: Bytes(8); Bytes(BitConverter.GetBytes((double)f)); break;
                     case bool b: Bytes(1, (byte)(b ? 1 : 0)); break;
