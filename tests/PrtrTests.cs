@@ -52,6 +52,9 @@ namespace RalviNix.Tests
             Assert.Equal("2|3.0000||4.0000|5.5000", Row(all, 0, items));
             Assert.Equal("1|1.5000|2.0000||", Row(all, 2, items));
             Assert.Equal("2023/04/01", Col(db.getReport("PT0001", "AIR", true, true), "STARTDATE"));
+            DataTable raw = db.getReport("PT0001", "AIR");
+            Assert.Equal("2023/04/01,2023/04/01,2023/04/01,2023/04/01,2023/01/01,2014/01/01,2014/01/01", Col(raw, "STARTDATE"));
+            Assert.Equal("粒狀污染物|7.0000", Row(raw, 4, "EMIITEM", "EMIVALUE"));
             DataTable two = db.getReport("PT0001,PT0002", "AIR", false, true);
             Assert.Equal("PT0001,PT0001,PT0002,PT0001", Col(two, "REGISTRATIONNO"));
             Assert.Equal("1|||9.0000|", Row(two, 2, items));

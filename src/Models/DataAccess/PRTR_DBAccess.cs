@@ -378,9 +378,11 @@ namespace RalviNix.Models.DataAccess
                     // Air reports are split at the 2015-01-01 start date into two subqueries, each
                     // pivoted on its own and then joined with UNION. The four pivoted item names
                     // are renamed to EMIITEM1..EMIITEM4, and that order is the column order
-                    // callers see.
+                    // callers see. Without isPivot each item stays a row of its own, with EMIITEM
+                    // and EMIVALUE.
+                    string items = isPivot ? "揮發性有機物 AS EMIITEM1 ,粒狀污染物 AS EMIITEM2,硫氧化物 AS EMIITEM3 ,氮氧化物 AS EMIITEM4" : "EMIITEM, EMIVALUE";
                     sql = @"SELECT * FROM (
-                                SELECT REGISTRATIONNO, QUARTER, STARTDATE, ENDDATE, ITEMUNIT, RPT_TYPE, PERSTATUS, UPDATETIME, 揮發性有機物 AS EMIITEM1 ,粒狀污染物 AS EMIITEM2,硫氧化物 AS EMIITEM3 ,氮氧化物 AS EMIITEM4 FROM (
+                                SELECT REGISTRATIONNO, QUARTER, STARTDATE, ENDDATE, ITEMUNIT, RPT_TYPE, PERSTATUS, UPDATETIME, " + items + @" FROM (
                                        SELECT REGISTRATIONNO, DATEPART(Quarter, STARTDATE) AS QUARTER, FORMAT(STARTDATE, 'yyyy/MM/dd') AS STARTDATE, FORMAT(ENDDATE, 'yyyy/MM/dd') AS ENDDATE,
 				                            EMIITEM, EMIVALUE, ITEMUNIT, 'AIR' AS RPT_TYPE, PERSTATUS, FORMAT(UPDATETIME, 'yyyy/MM/dd') AS UPDATETIME
                                        FROM PRTR.PERDB.POP_OT_PRTR_AIR_RPT
@@ -412,7 +414,7 @@ namespace RalviNix.Models.DataAccess
                     }
 
                     sql += @" UNION ";
-                    sql += @"SELECT REGISTRATIONNO, QUARTER, STARTDATE, ENDDATE, ITEMUNIT, RPT_TYPE, PERSTATUS, UPDATETIME, 揮發性有機物 AS EMIITEM1 ,粒狀污染物 AS EMIITEM2,硫氧化物 AS EMIITEM3 ,氮氧化物 AS EMIITEM4 FROM (
+                    sql += @"SELECT REGISTRATIONNO, QUARTER, STARTDATE, ENDDATE, ITEMUNIT, RPT_TYPE, PERSTATUS, UPDATETIME, " + items + @" FROM (
                                        SELECT REGISTRATIONNO, DATEPART(Quarter, STARTDATE) AS QUARTER, FORMAT(STARTDATE, 'yyyy/MM/dd') AS STARTDATE, FORMAT(ENDDATE, 'yyyy/MM/dd') AS ENDDATE,
 				                            EMIITEM, EMIVALUE, ITEMUNIT, 'AIR' AS RPT_TYPE, PERSTATUS, FORMAT(UPDATETIME, 'yyyy/MM/dd') AS UPDATETIME
                                        FROM PRTR.PERDB.POP_OT_PRTR_AIR_RPT
