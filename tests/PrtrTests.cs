@@ -35,6 +35,7 @@ namespace RalviNix.Tests
             DataRow b = near.Select("RegistrationNo = 'PT0002'")[0];
             Assert.InRange((double)b["Distance"], 1950, 2050);
             Assert.Equal("水污染;廢棄物;毒性化學物質;|1|1|2023/05/06 07:08", string.Join("|", b["POLTYPE"], b["ISCONTROL"], b["ISMulti"], b["UPDATETIME"]));
+            Assert.Equal("180999|", near.Select("RegistrationNo = 'PT0001'")[0]["PENALTYMONEY"] + "|" + b["PENALTYMONEY"]);
             Assert.Equal("PT0001,PT0003,PT0005", Mine(db.getFacilityInfo(0, 0, 0, true)));
             Assert.Equal("PT0005", Mine(db.getFacilityInfo(0, 0, 0, false, "T2,TX")));
             DataTable one = db.getFacilityInfoByRegistrationNo("PT0002");

@@ -213,7 +213,7 @@ namespace RalviNix.Models.DataAccess
                                 , CASE WHEN (""IsAir"" = 1) OR (""IsWater"" = 1) OR (""IsWaste"" = 1) OR (""IsToxic"" = 1) THEN 1 ELSE 0 END AS ISCONTROL
                                 , CASE WHEN ""IsAir"" + ""IsWater"" + ""IsWaste"" + ""IsToxic"" >= 2 THEN 1 ELSE 0 END AS ""ISMulti""
                                 , UPDATETIME, DATA_TYPE, EMS_XY_QUALITY, ""Distance""
-                                , (SELECT SUM(PENALTYMONEY) FROM PRTR.PRTR.POP_OT_PRTR_PENALTY PP WHERE PP.RegistrationNo = ""RegistrationNo"" AND ((PETITIONRESULTS NOT LIKE('撤銷並另立裁處書%') AND PETITIONRESULTS NOT LIKE('原處分撤銷%') AND PETITIONRESULTS NOT LIKE('實體撤銷%')) OR PETITIONRESULTS IS NULL)
+                                , (SELECT SUM(PENALTYMONEY) FROM PRTR.PRTR.POP_OT_PRTR_PENALTY PP WHERE PP.RegistrationNo = info.""RegistrationNo"" AND ((PETITIONRESULTS NOT LIKE('撤銷並另立裁處書%') AND PETITIONRESULTS NOT LIKE('原處分撤銷%') AND PETITIONRESULTS NOT LIKE('實體撤銷%')) OR PETITIONRESULTS IS NULL)
                                     AND ((APPEALRESCIND NOT LIKE('撤銷並另立裁處書%') AND APPEALRESCIND NOT LIKE('資料鍵入錯誤%')) OR APPEALRESCIND IS NULL)) as PENALTYMONEY
                         FROM (
                             SELECT DISTINCT
