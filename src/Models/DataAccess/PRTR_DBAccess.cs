@@ -100,7 +100,7 @@ namespace RalviNix.Models.DataAccess
                 }
                 catch (Exception e)
                 {
-                    Console.Write(e.InnerException);
+                    Console.Write(e);
                 }
                 finally
                 {
@@ -184,7 +184,7 @@ namespace RalviNix.Models.DataAccess
                 }
                 catch (Exception e)
                 {
-                    Console.Write(e.InnerException);
+                    Console.Write(e);
                 }
                 finally
                 {
@@ -271,7 +271,7 @@ namespace RalviNix.Models.DataAccess
                 }
                 catch (Exception e)
                 {
-                    Console.Write(e.InnerException);
+                    Console.Write(e);
                 }
                 finally
                 {
@@ -340,7 +340,7 @@ namespace RalviNix.Models.DataAccess
                 }
                 catch (Exception e)
                 {
-                    Console.Write(e.InnerException);
+                    Console.Write(e);
                 }
                 finally
                 {
@@ -606,7 +606,7 @@ namespace RalviNix.Models.DataAccess
                 }
                 catch (Exception e)
                 {
-                    Console.Write(e.InnerException);
+                    Console.Write(e);
                 }
                 finally
                 {
@@ -645,7 +645,7 @@ namespace RalviNix.Models.DataAccess
                     }
                     catch (Exception e)
                     {
-                        Console.Write(e.InnerException);
+                        Console.Write(e);
                     }
                     finally
                     {
@@ -695,7 +695,7 @@ namespace RalviNix.Models.DataAccess
                     }
                     catch (Exception e)
                     {
-                        Console.Write(e.InnerException);
+                        Console.Write(e);
                     }
                     finally
                     {
