@@ -96,6 +96,8 @@ when not matched then
 ";
 
             d.ExecuteNonQuery(strSql, _today);
+
+            d.Dispose();
         }
 
         /// <summary>
@@ -132,6 +134,8 @@ when not matched then
             );
             int todayCount = ToInt(d.GetScalarFromQuery(strSql));
 
+            d.Dispose();
+
             return (totalCount, thisYearCount, todayCount);
         }
 
@@ -157,6 +161,8 @@ when not matched then
             ";
 
             d.ExecuteNonQuery(strSql, _ip, _today);
+
+            d.Dispose();
         }
     }
 }
