@@ -20,6 +20,7 @@ namespace SqlServer
                 s = Types(s);
             s = Regex.Replace(s, @"\bisnull\s*\(", "coalesce(", I);
             s = Regex.Replace(s, @"\bMERGE\s+(?!INTO\b)", "MERGE INTO ", I);
+            s = Regex.Replace(s, @"\bWITH\s*\(\s*HOLDLOCK\s*\)", "", I);
             s = Regex.Replace(s, @"\bDESC\b", "DESC NULLS LAST", I);
             s = Regex.Replace(s, @"\b(DATEPART|DATEADD|DATEDIFF)\s*\(\s*(\w+)\s*,", "$1('$2',", I);
             s = Regex.Replace(s, @"geography::Point\(([^(),]+),([^(),]+),\s*4326\)\.STDistance\(([^()]+)\)", "earth_distance(ll_to_earth($1,$2),$3)", I);

@@ -83,7 +83,7 @@ order by Id
             object _today = d.CreateSqlParameter("today", DateTime.Today);
 
             string strSql = $@"
-merge {db1}.dbo.web_visits t
+merge {db1}.dbo.web_visits with (holdlock) t
 using (select @today) b (today)
 on (t.vistis_date = today)
 when matched then
@@ -152,7 +152,7 @@ when not matched then
             object _today = d.CreateSqlParameter("today", DateTime.Today);
 
             string strSql = $@"
-            MERGE Env.dbo.Sys_Visit AS t
+            MERGE Env.dbo.Sys_Visit WITH (HOLDLOCK) AS t
             USING (SELECT @ip AS ClientIP, @today AS Today) AS s
               ON (t.ClientIP = s.ClientIP AND CONVERT(date, t.UpdateTime) = s.Today)
             WHEN NOT MATCHED THEN
