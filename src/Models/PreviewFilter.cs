@@ -9,7 +9,7 @@ namespace RalviNix.Models
 {
     public class PreviewFilter : ActionFilterAttribute, IAuthorizationFilter
     {
-        private string Preivew
+        private string Preview
         {
             get
             {
@@ -40,7 +40,7 @@ namespace RalviNix.Models
 
         public void OnAuthorization(AuthorizationContext filterContext)
         {
-            if (Preivew == "Y" && String.IsNullOrWhiteSpace(login_user))
+            if (Preview == "Y" && String.IsNullOrWhiteSpace(login_user))
             {
                 filterContext.Result = new RedirectResult(LoginUrl);
             }
