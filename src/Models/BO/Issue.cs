@@ -43,7 +43,7 @@ namespace RalviNix.Models.BO
 
             // The query below never refers to @lang. The language is picked by choosing column
             // names, so this parameter only rides along.
-            object lang_cht = d.CreateSqlParameter("lang", lang.ToString());
+            object _lang = d.CreateSqlParameter("lang", lang.ToString());
 
             // Column names cannot be bound as parameters, so they are chosen here from a fixed
             // pair of literals. Any language other than cht falls back to the _EN columns.
@@ -56,7 +56,7 @@ from DashBoard a
 order by a.ClassifyListId
 ";
 
-            DataTable dt = d.GetDataTableFromQuery(strSql, lang_cht);
+            DataTable dt = d.GetDataTableFromQuery(strSql, _lang);
 
             d.Dispose();
 
@@ -70,7 +70,7 @@ order by a.ClassifyListId
         {
             Elsavex.DataAccess.MsSqlDataAccess d = new Elsavex.DataAccess.MsSqlDataAccess();
 
-            object lang_cht = d.CreateSqlParameter("lang", lang.ToString());
+            object _lang = d.CreateSqlParameter("lang", lang.ToString());
 
             string strSql = $@"
 select a.*, b.file_path
@@ -80,7 +80,7 @@ where a.lang = @lang
 order by a.ModifiedDate desc
 ";
 
-            DataTable dt = d.GetDataTableFromQuery(strSql, lang_cht);
+            DataTable dt = d.GetDataTableFromQuery(strSql, _lang);
 
             d.Dispose();
 
@@ -190,7 +190,7 @@ order by a.ModifiedDate desc
         {
             Elsavex.DataAccess.MsSqlDataAccess d = new Elsavex.DataAccess.MsSqlDataAccess();
 
-            object lang_cht = d.CreateSqlParameter("lang", lang.ToString());
+            object _lang = d.CreateSqlParameter("lang", lang.ToString());
 
             string strSql = $@"
 select 
@@ -201,7 +201,7 @@ left join {db1}.dbo.IssueSumList c on c.Id = a.IssueSumListId and c.lang = @lang
 order by a.ModifiedDate desc
 ";
 
-            DataTable dt = d.GetDataTableFromQuery(strSql, lang_cht);
+            DataTable dt = d.GetDataTableFromQuery(strSql, _lang);
 
             d.Dispose();
 
