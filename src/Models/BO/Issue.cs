@@ -149,14 +149,13 @@ order by a.ModifiedDate desc
 
 
         /// <summary>
-        /// Takes an int and compares it with IssueSumListId, despite the parameter name. Only the
-        /// newest classification row is returned, or null.
+        /// Only the newest classification row of the topic is returned, or null.
         /// </summary>
-        public DataRow GetIssueClassify(int IssueGuid)
+        public DataRow GetIssueClassify(int IssueSumListId)
         {
             Elsavex.DataAccess.MsSqlDataAccess d = new Elsavex.DataAccess.MsSqlDataAccess();
 
-            object _IssueGuid = d.CreateSqlParameter("IssueGuid", IssueGuid);
+            object _IssueSumListId = d.CreateSqlParameter("IssueSumListId", IssueSumListId);
 
             // After the right join, the where clause on a.IssueSumListId drops rows that have no
             // IssueClassify match, so it behaves as an inner join.
@@ -165,11 +164,11 @@ select
 a.IssueSumListId, b.Id as ClassifyListId, b.ClassifyName, b.ClassifyType, b.ClassifyName_EN
 from IssueClassify a
 right join {db1}.dbo.ClassifyList b on a.ClassifyListId = b.Id
-where a.IssueSumListId = @IssueGuid
+where a.IssueSumListId = @IssueSumListId
 order by a.ModifiedDate desc
 ";
 
-            DataTable dt = d.GetDataTableFromQuery(strSql, _IssueGuid);
+            DataTable dt = d.GetDataTableFromQuery(strSql, _IssueSumListId);
 
             d.Dispose();
 
